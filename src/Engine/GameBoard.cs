@@ -36,7 +36,7 @@ namespace Engine
 
 		protected int				ActiveColumn;
 
-		public BoardState					State;
+		public BoardState					State = new BoardState();
 		#endregion
 
 

@@ -70,7 +70,7 @@ namespace Engine
             if (Parent != null)
                 Controls[0].Location = 
 
-                      ((GameBoard)Parent).State.a;
+                      ((GameBoard)Parent).State.Origin;
 
             base.OnParentChanged(args);
         }

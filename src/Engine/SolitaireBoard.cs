@@ -269,7 +269,7 @@ if (!HasWasteArea()) {
 		AppSettings.MainToolBar.Buttons[3].Enabled = MoveHistory.Count > 0;
 	}
 	protected override void OnPrepare() {
-		items.BindBothHandlers(new Callback(OnWaiting), new Callback(EndAction));
+		items.BindBothHandlers(new Callback(SelectCard), new Callback(ReleaseCard));
 		CurrentState = AppState.Stopping;
 	}
 	internal override void SetState(bool visible, bool disable) {

@@ -55,10 +55,10 @@ namespace Engine
                 candidateTables.Add(tables);
             }
 
-            // n is used as a player number, so board.n.Length must not exceed boardSize.
-            for (int n = 1; n < board.n.Length; n++)
+            // n is used as a player number, so board.entries.Length must not exceed boardSize.
+            for (int n = 1; n < board.entries.Length; n++)
                 for (int o = 0; o < boardSize; o++)
-                    ExcludeCell(n, board.Columns[o].SampleSubset(board.n[n].A), o);
+                    ExcludeCell(n, board.Columns[o].SampleSubset(board.entries[n].A), o);
         }
 
         /// <summary>

@@ -58,13 +58,13 @@ namespace Game
 
         public InfoPanel(ConstructorInfo pagerConstructor) : base()
 		{
-			BackColor = Tile.B(Tile.A.E);
+			BackColor = Tile.B(Tile.Palette.E);
 			titleLabel = new Label();
 			titleLabel.Text = ToggleBar.GetLabel(TitleTextId);
 			int offset = 55;
 			titleLabel.TextAlign = ContentAlignment.TopCenter;
 			titleLabel.Font = new Font(ToggleBar.GetLabel(0), 12, FontStyle.Bold | FontStyle.Italic);
-			titleLabel.ForeColor = Tile.B(Tile.A.C);
+			titleLabel.ForeColor = Tile.B(Tile.Palette.C);
 			// The picture starts at (55, 110).
 			this.pager = new ImagePager(pagerConstructor, new Point(offset, offset << 1));
 			this.closeButton = InfoDialog.CreateIcon(0);
@@ -91,7 +91,7 @@ namespace Game
 			{
 				short inset = 4;
 				using(BoardPainter painter = new BoardPainter(graphics))
-					painter.B(new Rectangle(FrameMargin, FrameMargin, Width - inset, this.Height - inset), Tile.B(Tile.A.F), BackColor, true);
+					painter.B(new Rectangle(FrameMargin, FrameMargin, Width - inset, this.Height - inset), Tile.B(Tile.Palette.F), BackColor, true);
 			}
 		}
 

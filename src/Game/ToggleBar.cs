@@ -100,7 +100,7 @@ namespace Game
                 if (current.Equals(source))
                 {
                     // Buttons 0 to 3 select 1 to 4, and the last button selects 0.
-                    board.State.A = i == 4 ? 0 : i + 1;
+                    board.State.ActiveColor = i == 4 ? 0 : i + 1;
                     break;
                 }
             }
