@@ -10,6 +10,7 @@ namespace Tests
     public class TrickGameTests : Ui
     {
         private int rounds;
+        private bool hinted;
 
         [Fact]
         public void PlayerPlaysEveryRoundUntilTheWindowDropsTheBoard()
@@ -20,6 +21,7 @@ namespace Tests
             Assert.True(Pump(delegate { return Play(board); }, 240000));
 
             Assert.Equal(3, rounds);
+            Assert.True(hinted);
             Assert.True(board.IsDisposed);
             Assert.Null(Board);
         }
@@ -31,12 +33,26 @@ namespace Tests
         {
             if (Board == null)
                 return true;
+            MenuItem hint = (MenuItem)Get(Window, "hintItem");
+            if (rounds == 1 && !hinted && board.CurrentState == AppState.Refresh)
+            {
+                hinted = true;
+                Assert.True(hint.Enabled);
+                hint.PerformClick();
+                return false;
+            }
             foreach (Control control in board.Controls)
             {
                 if (control is ToggleBar)
                 {
                     Click(((Control[])Get(control, "Buttons"))[1]);
                     Assert.Equal(2, board.State.ActiveColor);
+                    return false;
+                }
+                if (control.GetType().Name == "OverlayPanel" && !(bool)Get(control, "drawOverlay"))
+                {
+                    Assert.True(Pump(delegate { return !hint.Enabled; }, 3000));
+                    Click(control.Controls[0]);
                     return false;
                 }
                 if (control.GetType().Name == "OverlayPanel")

@@ -18,7 +18,7 @@ namespace B
 		}
 
 		/// <summary>
-		/// A frame of line colour around area, filled with fill when filled is set.
+		/// A frame of line colour on the edge of area, filled with fill when filled is set.
 		/// </summary>
 		public void B(Rectangle area, Color line, Color fill, bool filled)
 		{
@@ -26,7 +26,7 @@ namespace B
 				using (Brush brush = new SolidBrush(fill))
 					this.graphics.FillRectangle(brush, area);
 			using (Pen pen = new Pen(line))
-				this.graphics.DrawRectangle(pen, area);
+				this.graphics.DrawRectangle(pen, area.X, area.Y, area.Width - 1, area.Height - 1);
 		}
 
 		/// <summary>

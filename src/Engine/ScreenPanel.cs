@@ -120,7 +120,8 @@ namespace Engine
 		private void OnInfoClicked(object sender, EventArgs e)
 		{
 			InfoPanel.InfoMenuItem.Checked = !InfoPanel.InfoMenuItem.Checked;
-			Invalidate(true);
+			if (this.board != null)
+				this.board.Invalidate(true);
 		}
 
 		/// <summary>
