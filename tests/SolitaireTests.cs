@@ -51,6 +51,9 @@ namespace Tests
             MouseDown(board, new Point(row.X + 5, row.Y + 5));
             Assert.Same(piles[0], first.C);
             Assert.Equal(13, State("Position"));
+            Tile refused = piles[4][0];
+            refused.Y(false);
+            Assert.Same(piles[4], refused.C);
 
             while (piles[4].Count != 0)
                 piles[4][piles[4].Count - 1].Y(false);
