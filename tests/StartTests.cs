@@ -52,7 +52,7 @@ namespace Tests
             list.ScanBackward(5, 5);
             Assert.True(Pump(delegate { return single == 1; }, 3000));
             list.ScanBackward(5, 5);
-            Pump(delegate { return false; }, 50);
+            Pump(delegate { return false; }, 100);
             list.ScanBackward(5, 5);
             Assert.True(Pump(delegate { return twice == 1; }, 3000));
             Pump(delegate { return false; }, 600);

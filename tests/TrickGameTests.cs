@@ -18,7 +18,7 @@ namespace Tests
             Window.Show();
             GameBoard board = (GameBoard)Board;
 
-            Assert.True(Pump(delegate { return Play(board); }, 240000));
+            Assert.True(Pump(delegate { return Play(board); }, 120000));
 
             Assert.Equal(3, rounds);
             Assert.True(hinted);

@@ -23,6 +23,9 @@ namespace B
 			return bitmap;
 		}
 
+		/// <summary>
+		/// The renderer holds nothing between captures: each bitmap belongs to its caller.
+		/// </summary>
 		public void Dispose()
 		{
 		}
