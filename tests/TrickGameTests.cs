@@ -75,6 +75,8 @@ namespace Tests
                 Assert.True(Pump(delegate { return hand.Count < count; }, 3000));
             }
             else if (board.CurrentState == AppState.Refresh)
+            {
+                Assert.NotEqual(0, board.State.ActiveColor);
                 foreach (Tile tile in hand.ToArray())
                 {
                     MouseDown(board, Centre(tile));
@@ -82,6 +84,7 @@ namespace Tests
                     if (tile.C != hand)
                         break;
                 }
+            }
             return false;
         }
 
