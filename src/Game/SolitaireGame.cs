@@ -23,6 +23,7 @@ namespace Game
 			this.State.UndosLeft = 2;
 			int step = this.TileWidth + 20;
 			this.items.SetLayout(new Point(10, 10), 0, 0, 0);
+			this.items.RelayoutAll();
 			for (int pile = 0; pile < this.PileCount; pile++)
 			{
 				this.Piles[pile] = new TileList();

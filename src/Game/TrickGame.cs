@@ -45,6 +45,7 @@ namespace Game
 			int right = Width - width - 10 - Fan * (HandSize - 1), middle = 20 + line + height;
 
 			this.items.SetLayout(new Point((Width - width) >> 1, 10), 0, 0, 0);
+			this.items.RelayoutAll();
 			this.Columns[0].SetLayout(new Point(10, Height - height - 10), 1, width, 0);
 			this.Columns[1].SetLayout(new Point(10, 10 + line), 1, Fan, 0);
 			this.Columns[2].SetLayout(new Point(right, 10 + line), 1, Fan, 0);
