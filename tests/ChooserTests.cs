@@ -26,9 +26,12 @@ namespace Tests
             Assert.Equal((page + 1) % 4, DynamicDialog.A());
             Assert.Equal(before, Painted(card, 8, 8));
 
+            Rectangle repainted = Rectangle.Empty;
+            board.Invalidated += delegate(object sender, InvalidateEventArgs e) { repainted = Rectangle.Union(repainted, e.InvalidRect); };
             Click((Control)Get(panel, "closeButton"));
             Assert.True(panel.IsDisposed);
             Assert.NotEqual(before, Painted(card, 8, 8));
+            Assert.Equal(board.ClientRectangle, repainted);
         }
 
         [Fact]

@@ -132,8 +132,18 @@ namespace Engine
 			InfoPanel panel = new InfoPanel(OverlayRenderer.DialogConstructor);
 			panel.Size = new Size(300, 380);
 			panel.Location = new Point((this.board.Width - panel.Width) / 2, (this.board.Height - panel.Height) / 2);
+			panel.Disposed += new EventHandler(OnChooserClosed);
 			this.board.Controls.Add(panel);
 			panel.BringToFront();
+		}
+
+		/// <summary>
+		/// Repaints the whole board, so that every face-down card shows the back chosen last.
+		/// </summary>
+		private void OnChooserClosed(object sender, EventArgs e)
+		{
+			if (this.board != null)
+				this.board.Invalidate(true);
 		}
 	}
 }

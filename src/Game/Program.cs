@@ -19,6 +19,7 @@ namespace Game
 			ScreenPanel window = new ScreenPanel();
 			NotificationQueue.Worker = new WaitCallback(window.ShowNotice);
 			Application.Run(window);
+			Tile.c.Dispose();
 		}
 	}
 }
