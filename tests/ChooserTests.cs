@@ -47,6 +47,10 @@ namespace Tests
             Assert.NotEqual(frame, PaintedPanel(panel));
             InfoPanel.InfoMenuItem.PerformClick();
             Assert.Equal(frame, PaintedPanel(panel));
+
+            Set(panel, "backgroundImage", null);
+            panel.Dispose();
+            Assert.True(((ImagePager)Get(panel, "pager")).Picture.IsDisposed);
         }
 
         [Fact]

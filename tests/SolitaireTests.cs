@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Drawing;
+using System.Windows.Forms;
 using Engine;
 using Game;
 using Xunit;
@@ -30,6 +31,7 @@ namespace Tests
         {
             ToggleBar.LabelTable[(short)35] = "done";
             Deal();
+            Call(board, "OnWaiting");
             Assert.Equal(AppState.Refresh, board.CurrentState);
             Assert.All(piles, delegate(TileList pile) { Assert.Equal(IndexOf(pile) < 4 ? 0 : 1, pile.Count); });
 
@@ -128,6 +130,13 @@ namespace Tests
             Assert.True((bool)State("LabelHidden"));
             Assert.Equal(0, State("Position"));
             Assert.False(AppSettings.MainToolBar.Buttons[3].Enabled);
+
+            Deal();
+            Tile stock = items[items.Count - 1];
+            Call(board, "OnCardSelected", stock);
+            Assert.Same(piles[0], stock.C);
+            Call(board, "OnProcess");
+            Assert.Same(items, stock.C);
         }
 
         [Fact]
@@ -151,7 +160,8 @@ namespace Tests
                 Assert.Equal(40, items.Count);
             }
             Assert.False(AppSettings.MainToolBar.Buttons[0].Enabled);
-            board.OnWork();
+            Call(board, "HandleToolbarClick", AppSettings.MainToolBar, new ToolBarButtonClickEventArgs(AppSettings.MainToolBar.Buttons[0]));
+            Assert.Equal(AppState.Refresh, board.CurrentState);
             Assert.Equal(40, items.Count);
             Assert.Equal(-1, State("UndosLeft"));
         }

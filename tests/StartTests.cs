@@ -104,6 +104,12 @@ namespace Tests
 
             Assert.NotSame(old, Tile.e);
             AssertCellShows(Tile.e, 3, 8, 1);
+
+            LevelBuilder.IsAlternate = true;
+            builder = LevelBuilder.CreateForLevel(54);
+            builder.FillBoard(ref deck, typeof(PuzzleFile));
+            builder.LoadBoard(typeof(PuzzleFile));
+            AssertCellShows(Tile.e, 3, 1, 4);
         }
 
         /// <summary>

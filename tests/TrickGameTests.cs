@@ -210,6 +210,38 @@ namespace Tests
             Tile other = board.Columns[1][0];
             played.AddTile(other);
             Assert.Contains(other.O, solver.GetList(1, 1, other.P).Cast<int>());
+
+            // The chain from column 1 checks column 2, then column 0, which has no card of suit 2
+            // but a higher card of suit 1, so it breaks the chain.
+            Fill(solver.GetList(1, 1, 1), 5);
+            Fill(solver.GetList(1, 2, 2), 3);
+            Fill(solver.GetList(1, 0, 2));
+            Fill(solver.GetList(1, 0, 1), 9);
+            int bound = 0;
+            Assert.False(solver.TrySearchChain(1, 1, 0, 2, ref bound));
+            Assert.Equal(0, bound);
+        }
+
+        private static void Fill(ArrayList list, params int[] values)
+        {
+            list.Clear();
+            list.AddRange(values);
+        }
+
+        [Fact]
+        public void DuplicateTilesReordersEachRowOfTheLastBlockInPlace()
+        {
+            GameBoard board = (GameBoard)Open("OnNewTrickGame");
+            TileList items = (TileList)Get(board, "items");
+            items.Clear();
+            items.AddRange(new[] { Card(1, 5), Card(1, 9), Card(1, 7), Card(2, 3), Card(2, 8), Card(2, 4) });
+            ((TileList)Get(board, "Reserve")).Offset = 2;
+            Set(board, "CurrentIndex", 2);
+            board.entries[1].A = 202;
+
+            Call(board, "DuplicateTiles", true);
+            Assert.Equal(new[] { 9, 7, 5, 8, 4, 3 }, items.Cast<Tile>().Select(tile => tile.O));
+            Assert.Equal(new[] { 1, 1, 1, 2, 2, 2 }, items.Cast<Tile>().Select(tile => tile.P));
         }
     }
 }

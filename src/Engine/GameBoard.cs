@@ -150,11 +150,10 @@ namespace Engine
 					a_lhero[row].ReorderByRule(descending, State.ActiveColor, a_lijevi);
 				}
 
-				// Reads were row-major, but the write-back is column-major. The block is stored
-				// transposed.
+				// The write-back is row-major, as the reads were, so each row keeps its place.
 				j = tada;
-				for(b = 0; b < this.Columns.Length; ++b)
-					for(int row = 0; row < rows; ++row)
+				for(int row = 0; row < rows; ++row)
+					for(b = 0; b < this.Columns.Length; ++b)
 						this.items[j++].R(a_lhero[row][b]);
 			}
 		}
@@ -329,7 +328,10 @@ namespace Engine
 		protected override void Dispose(bool disposing)
 		{
 			if(GameBoard.CachedImage != null)
+			{
 				GameBoard.CachedImage.Dispose();
+				GameBoard.CachedImage = null;
+			}
 
 			base.Dispose(disposing);
 		}

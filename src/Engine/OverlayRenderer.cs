@@ -79,6 +79,7 @@ namespace Engine
 			}
 
 			ReleaseCache();
+			this.TransparentAttributes.Dispose();
 			if(Tile.g != null)
 			{
 				Tile.g.Dispose();

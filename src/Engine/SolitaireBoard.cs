@@ -30,8 +30,8 @@ protected ArrayList MoveHistory = new ArrayList();
 		OnPileEmptied(pileIndex);
 		// The history holds pairs. OnProcess pops the last entry as the pile to take the card back
 		// from, and the entry before it as the place the card goes back to. An index of PileCount
-		// or more stands for items.
-		MoveHistory.Add(pileIndex);
+		// or more stands for items, so a card taken from any list but a pile goes back to items.
+		MoveHistory.Add(pileIndex < 0 ? PileCount : pileIndex);
 		MoveHistory.Add(source);
 	}
 
@@ -153,10 +153,10 @@ protected ArrayList MoveHistory = new ArrayList();
 			base.OnPaintBackground(e);
 
 			Graphics g = e.Graphics;
-			g.FillRectangle(new SolidBrush(Tile.B(Tile.Palette.I)), State.BackgroundBounds);
+			using (Brush brush = new SolidBrush(Tile.B(Tile.Palette.I))) g.FillRectangle(brush, State.BackgroundBounds);
 
 			Rectangle defaultWidthHeight = new Rectangle(0, 0, TileWidth, TileHeight);
-			Font font = new Font(ToggleBar.GetLabel(0), 28, FontStyle.Bold);
+			using (Font font = new Font(ToggleBar.GetLabel(0), 28, FontStyle.Bold))
 using (BoardPainter textDrawer = new BoardPainter(g)) {
 foreach (int slot in VisibleSlots) {
 	Point loc = Piles[slot].IndexToPoint(0);
@@ -289,8 +289,9 @@ if (!HasWasteArea()) {
 		if (CurrentState == AppState.Refresh) {
 			CurrentState = AppState.Ready;
 			switch (e.Button.ImageIndex) {
-				// This returns before EndAction because OnWork leaves the state at Stopping.
-				case 0: OnWork(); return;
+				// After a new deal OnWork leaves the state at Stopping, so this returns before
+				// EndAction. When no deal is left, EndAction returns the state to Refresh.
+				case 0: OnWork(); if (CurrentState == AppState.Stopping) return; break;
 				case 1: OnResume(); break;
 				case 2: OnProcess(); break;
 			}
@@ -361,6 +362,7 @@ while (pile < PileCount) {
 		ItemAddedHandler behaviour = new ItemAddedHandler(OnTileAdded);
 		// Only the visible piles report added cards.
 		for (int i = 0; i < State.VisiblePileCount; i++) {
+			Piles[i].ItemAdded -= behaviour;
 			Piles[i].ItemAdded += behaviour;
 		}
 	}

@@ -289,7 +289,7 @@ namespace Engine
                 int j = start + 1;
                 int k = player + 1;
 
-                for (; j < boardSize; j++)
+                for (; j < boardSize; j++, k++)
                 {
                     if (k == boardSize)
                         k -= boardSize;

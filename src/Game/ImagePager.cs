@@ -85,6 +85,7 @@ namespace Game
         public void Dispose()
         {
             ((E.PuzzleFile)dialog).Dispose();
+            Picture.Image.Dispose();
             Picture.Dispose();
             PrevButton.Dispose();
             NextButton.Dispose();

@@ -100,7 +100,8 @@ namespace Game
             if (disposing)
             {
                 closeButton.Dispose();
-                backgroundImage.Dispose();
+                if (backgroundImage != null)
+                    backgroundImage.Dispose();
                 pager.Dispose();
             }
             base.Dispose(disposing);

@@ -161,9 +161,7 @@ namespace Game
                     }
 
                     // Columns 3 and 4 are already filled from altLayout, so the main loop below
-                    // fills only columns 1 and 2. The field stays 2, so later calls on this
-                    // instance size Tile.e and fill for two columns.
-                    columnCount = 2;
+                    // fills only columns 1 and 2.
                 }
             }
             else if (currentLevel == 54 && 
@@ -184,7 +182,7 @@ namespace Game
                 int* pos = start;
 
                 for (int k = 1; k <= rowCount; k++, pos++)
-                    for (int j = 1; j <= columnCount; j++)
+                    for (int j = 1; j <= (alternate ? 2 : columnCount); j++)
                         tiles.Add(new Tile(j, k, 
 
                              puzzle.I(j, *pos)));
@@ -260,8 +258,6 @@ namespace Game
 
                                      puzzle.I(j, *pos));
                     }
-
-                    columnCount = 2;
                 }
             }
             else if (currentLevel == 54 && 
@@ -278,7 +274,7 @@ namespace Game
                 int* pos = start;
 
                 for (int k = 1; k <= rowCount; k++, pos++)
-                    for (int j = 1; j <= columnCount; j++)
+                    for (int j = 1; j <= (alternate ? 2 : columnCount); j++)
                         new Tile(j, k, 
 
                              puzzle.I(j, *pos));

@@ -136,6 +136,7 @@ namespace Game
         {
             base.OnPaint(e);
 
+            using (Font font = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Italic))
             using (B.BoardPainter painter = new B.BoardPainter(e.Graphics))
             {
                 painter.B(new Rectangle(0, 0, Width - 1, 
@@ -144,9 +145,7 @@ namespace Game
 
 
                 // The label fills the bottom half, below the buttons centred in the top half.
-                painter.A(GetLabel(19), textColor, 
-                           new Font(FontFamily.GenericSansSerif, 12, 
-                                                FontStyle.Italic), 
+                painter.A(GetLabel(19), textColor, font,
                           new Rectangle(0, Height >> 1, 
                                        Width, Height >> 1));
             }
