@@ -69,8 +69,8 @@ protected ArrayList MoveHistory = new ArrayList();
 
 	private void OnTileAdded(TileList pile, Tile tile) {
 		if (State.IsLocked) {
-			// The first four piles are compared with Target and the rest with Position, the same
-			// split the labels use in OnPaintBackground.
+			// The first four piles, labelled in OnPaintBackground with Position, the rank they start
+			// on, finish on Target, where a full run of wrapped ranks ends; the rest the other way.
 			if (tile.O == (IndexOfPile(pile) < 4 ? State.Target : State.Position)) {
 				tile.I = true;
 				// Redeals starts at the visible pile count (4 or 8). It drops once for each pile
